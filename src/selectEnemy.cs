@@ -695,8 +695,9 @@ public class selectEnemy : MonoBehaviour
             }
             enemySelectedGameObject = elementSelected.gameObject;
             // These positions are the targets restoreLine returns to. loseSpotInLine may swap them
-            // first.
+            // first. The enemy's x is also kept on its energySystem for moveLineForward.
             enemyOriginalPos = (Vector2) elementSelected.position;
+            ((energySystem) enemySelectedGameObject.GetComponent(typeof(energySystem))).originalPositionX = enemyOriginalPos.x;
             playerOriginalPos = (Vector2) player.transform.position;
             enableEnemyColliders(false);
             enemyWasHit = true;
