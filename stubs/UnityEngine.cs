@@ -13,7 +13,7 @@ namespace UnityEngine
         public string name;
         internal bool destroyed;
 
-        /// <summary>Copies a prefab (or a scene object) with its components and children into the scene.</summary>
+        /// <summary>Copies a prefab, with its components and children, into the scene.</summary>
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             GameObject source = original as GameObject ?? ((Component) original).gameObject;
