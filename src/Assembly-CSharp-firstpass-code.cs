@@ -238,7 +238,7 @@ public class SaveManager : MonoBehaviour
 		{
 			UnityEngine.Debug.Log("Writing Stream to Disk.");
 			// FileMode.Create overwrites an existing save of the same name.
-			System.IO.Stream stream = System.IO.File.Open(Application.persistentDataPath + "/" + filename, System.IO.FileMode.Create);
+			using System.IO.Stream stream = System.IO.File.Open(Application.persistentDataPath + "/" + filename, System.IO.FileMode.Create);
 			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(obj.GetType());
 			serializer.Serialize(stream, obj);
 			stream.Close();
@@ -269,13 +269,13 @@ public class SaveManager : MonoBehaviour
 		{
 			try
 			{
-				System.IO.Stream stream = System.IO.File.Open(Application.persistentDataPath + "/" + filename, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+				using System.IO.Stream stream = System.IO.File.Open(Application.persistentDataPath + "/" + filename, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 				System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings();
 				// DTDs are refused and no resolver is set, so the file cannot pull in external
 				// entities while being parsed.
 				settings.DtdProcessing = System.Xml.DtdProcessing.Prohibit;
 				settings.XmlResolver = null;
-				System.Xml.XmlReader reader = System.Xml.XmlReader.Create(stream, settings);
+				using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(stream, settings);
 				// Always deserializes as SaveGameInfo regardless of what type SaveGame was given.
 				System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(SaveGameInfo));
 				SaveGameInfo result2 = serializer.Deserialize(reader) as SaveGameInfo;
