@@ -9,7 +9,7 @@ public class AnimateEnemy : MonoBehaviour
 {
 	public virtual void animateEnemy(bool doWalk)
 	{
-		((Animator) ((Component) this).GetComponent(typeof(Animator))).SetBool("isWalking", doWalk);
+		((Animator) GetComponent(typeof(Animator))).SetBool("isWalking", doWalk);
 	}
     
 	public virtual void Main()
@@ -35,7 +35,7 @@ public class BuildFloor : MonoBehaviour
 		    selectedTile = UnityEngine.Random.Range(0,floorType.Length);
 		    // Tiles are treated as square, so the rendered width also serves as the row height.
 		    floorWidth = floorType[selectedTile].renderer.bounds.size.x;
-		    topLeftCorner = ((Vector2) ((Component) this).transform.position);
+		    topLeftCorner = (Vector2) transform.position;
 
 		  // First tile centre sits half a tile right of and below the object's position, so the
 		  // grid's top-left edge lines up with that position.
@@ -49,7 +49,7 @@ public class BuildFloor : MonoBehaviour
 		  {
 		  	for(int column = 0; column < columns; column++)
 		  	{
-		  		UnityEngine.Object.Instantiate(floorType[selectedTile], new Vector2(currentTile.x + floorWidth*(float)column, currentTile.y - floorWidth*(float)row), Quaternion.identity);
+		  		UnityEngine.Object.Instantiate(floorType[selectedTile], new Vector2(currentTile.x + floorWidth*column, currentTile.y - floorWidth*row), Quaternion.identity);
 		  	}
 		  }
     }
@@ -65,9 +65,9 @@ public class DestroyEnemy : MonoBehaviour
 	public virtual void OnTriggerEnter2D(Collider2D other)
 	{
 		UnityEngine.Debug.Log("Entered collision");
-		if(((Component) other).gameObject.tag=="enemy")
+		if(other.gameObject.tag=="enemy")
 		{
-			UnityEngine.Object.Destroy(((Component) other).gameObject);
+			UnityEngine.Object.Destroy(other.gameObject);
 			// The static flags are cleared before moveLineForward runs so the next enemy in line
 			// starts from a live, non-dying state.
 			selectEnemy.isDead = false;
@@ -110,14 +110,14 @@ public class GameManager : MonoBehaviour
 		// menu scene, destroys itself so GM stays unique.
 		if (GM==null)
 		{
-			UnityEngine.Object.DontDestroyOnLoad(((Component) this).gameObject);
+			UnityEngine.Object.DontDestroyOnLoad(gameObject);
 			GM = this;
 		}
 		else
 		{
 			if (GM!=this)
 			{
-				UnityEngine.Object.Destroy(((Component) this).gameObject);
+				UnityEngine.Object.Destroy(gameObject);
 			}
 			
 		}
@@ -207,7 +207,7 @@ public class MainMenu : MonoBehaviour
 	{
 		// After a 3 second delay the button text alternates between 60 and 65 every half second,
 		// giving a pulse.
-		InvokeRepeating("changeFontSize", (float)3, 0.5f);
+		InvokeRepeating("changeFontSize", 3f, 0.5f);
 	}
 }
 

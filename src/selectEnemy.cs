@@ -141,17 +141,17 @@ public class selectEnemy : MonoBehaviour
         GameObject[] array = enemyElements;
         // setupEnemyStats runs as the loop increment, so each enemy gets its stats right after
         // being counted.
-        for (int al = ((System.Array) array).Length; index < al; setupEnemyStats(array[index]), index++)
+        for (int al = array.Length; index < al; setupEnemyStats(array[index]), index++)
         {
             enemyCount++;
         }
         selectEnemy.howManyEnemies = enemyCount;
         // SmoothDamp smoothing time; a larger value makes the exit walk slower.
         exitSpeed = moveSpeed * 7;
-        ((Image) ((Image) player.GetComponentInChildren(typeof(Image)))).fillAmount = 0;
+        ((Image) player.GetComponentInChildren(typeof(Image))).fillAmount = 0;
         int am = 0;
         Component[] an = player.GetComponentsInChildren(typeof(SpriteRenderer));
-        for (int ao = ((System.Array) an).Length; am < ao; am++)
+        for (int ao = an.Length; am < ao; am++)
         {
             SpriteRenderer renderer = (SpriteRenderer) an[am];
             renderer.sortingLayerName = "Player Layer";
@@ -190,8 +190,8 @@ public class selectEnemy : MonoBehaviour
         // is added, then clamped to 0..100. Example: 40 at level 3 with a roll of -5 gives 38.
         currentDifficulty += curLevel + UnityEngine.Random.Range(-20, 20);
         currentDifficulty = Mathf.Clamp(currentDifficulty, 0f, 100f);
-        ((Text) ((Text) levelStartInfo.GetComponent(typeof(Text)))).text = RuntimeServices.op_Addition("Level ", score_totalToilets);
-        ((Image) ((Image) stubbornBar.GetComponent(typeof(Image)))).fillAmount = currentDifficulty / 100;
+        ((Text) levelStartInfo.GetComponent(typeof(Text))).text = RuntimeServices.op_Addition("Level ", score_totalToilets);
+        ((Image) stubbornBar.GetComponent(typeof(Image))).fillAmount = currentDifficulty / 100;
     }
 
     public virtual bool getActionResult()
@@ -291,7 +291,7 @@ public class selectEnemy : MonoBehaviour
             loseSpotInLine();
         }
         ((rageSystem) player.GetComponent(typeof(rageSystem))).currentPlayerRage = currentRage;
-        ((Image) ((Image) player.GetComponentInChildren(typeof(Image)))).fillAmount = currentRage / fullRage;
+        ((Image) player.GetComponentInChildren(typeof(Image))).fillAmount = currentRage / fullRage;
     }
 
     public virtual void energySystemUpdate(int actionID, bool actionResult)
@@ -314,7 +314,7 @@ public class selectEnemy : MonoBehaviour
         {
             currentEnergy = 0;
         }
-        ((Image) ((Image) enemySelectedGameObject.GetComponentInChildren(typeof(Image)))).fillAmount = currentEnergy / totalEnergy;
+        ((Image) enemySelectedGameObject.GetComponentInChildren(typeof(Image))).fillAmount = currentEnergy / totalEnergy;
         ((energySystem) enemySelectedGameObject.GetComponent(typeof(energySystem))).currentEnemyEnergy = currentEnergy;
         // isDead is static and only ever set to true here. It is reset only by Start.
         if (currentEnergy <= 0)
@@ -337,7 +337,7 @@ public class selectEnemy : MonoBehaviour
             canRotatePlayer = true;
             int al = 0;
             Component[] an = enemySelectedGameObject.GetComponentsInChildren(typeof(SpriteRenderer));
-            for (int ao = ((System.Array) an).Length; al < ao; al++)
+            for (int ao = an.Length; al < ao; al++)
             {
                 SpriteRenderer renderer = (SpriteRenderer) an[al];
                 renderer.sortingLayerName = "Exit Scene";
@@ -481,9 +481,9 @@ public class selectEnemy : MonoBehaviour
     {
         int i = 0;
         GameObject[] array = enemyElements;
-        for (int al = ((System.Array) array).Length; i < al; i++)
+        for (int al = array.Length; i < al; i++)
         {
-            if ((UnityEngine.Object) array[i] != (UnityEngine.Object) null)
+            if (array[i] != null)
             {
                 array[i].collider2D.enabled = RuntimeServices.UnboxBoolean(isEnabled);
             }
@@ -494,7 +494,7 @@ public class selectEnemy : MonoBehaviour
     {
         int i = 0;
         GameObject[] array = actionButtons;
-        for (int al = ((System.Array) array).Length; i < al; i++)
+        for (int al = array.Length; i < al; i++)
         {
             array[i].collider2D.enabled = RuntimeServices.UnboxBoolean(isEnabled);
         }
@@ -622,7 +622,7 @@ public class selectEnemy : MonoBehaviour
                 canMoveEnemyBack = false;
                 int al = 0;
                 Component[] an = enemySelectedGameObject.GetComponentsInChildren(typeof(SpriteRenderer));
-                for (int ao = ((System.Array) an).Length; al < ao; al++)
+                for (int ao = an.Length; al < ao; al++)
                 {
                     SpriteRenderer renderer = (SpriteRenderer) an[al];
                     renderer.sortingLayerName = "Foreground 1";
@@ -688,7 +688,7 @@ public class selectEnemy : MonoBehaviour
             canRotatePlayer = true;
             int am = 0;
             Component[] an = elementSelected.gameObject.GetComponentsInChildren(typeof(SpriteRenderer));
-            for (int ao = ((System.Array) an).Length; am < ao; am++)
+            for (int ao = an.Length; am < ao; am++)
             {
                 SpriteRenderer renderer = (SpriteRenderer) an[am];
                 renderer.sortingLayerName = "ActionLayer";
@@ -759,12 +759,12 @@ public class selectEnemy : MonoBehaviour
         GameManager.GM.savedToilets = score_totalToilets;
         Seconds = (int)(score_totalTime % 60);
         Minutes = (int)(score_totalTime / 60);
-        ((Text) ((Text) currentScoreTime.GetComponent(typeof(Text)))).text = RuntimeServices.op_Addition("+", currentGameTimeString);
-        ((Text) ((Text) currentScoreActions.GetComponent(typeof(Text)))).text = RuntimeServices.op_Addition("+", thisActionPoints);
-        ((Text) ((Text) currentScoreToilets.GetComponent(typeof(Text)))).text = "+1";
-        ((Text) ((Text) totalScoreTime.GetComponent(typeof(Text)))).text = string.Format("{0:00}:{1:00}", Minutes, Seconds);
-        ((Text) ((Text) totalScoreActions.GetComponent(typeof(Text)))).text = score_totalActions.ToString();
-        ((Text) ((Text) totalScoreToilets.GetComponent(typeof(Text)))).text = score_totalToilets.ToString();
+        ((Text) currentScoreTime.GetComponent(typeof(Text))).text = RuntimeServices.op_Addition("+", currentGameTimeString);
+        ((Text) currentScoreActions.GetComponent(typeof(Text))).text = RuntimeServices.op_Addition("+", thisActionPoints);
+        ((Text) currentScoreToilets.GetComponent(typeof(Text))).text = "+1";
+        ((Text) totalScoreTime.GetComponent(typeof(Text))).text = string.Format("{0:00}:{1:00}", Minutes, Seconds);
+        ((Text) totalScoreActions.GetComponent(typeof(Text))).text = score_totalActions.ToString();
+        ((Text) totalScoreToilets.GetComponent(typeof(Text))).text = score_totalToilets.ToString();
         SaveGameInfo saveScoreInfo = new SaveGameInfo();
         saveScoreInfo.savedTime = score_totalTime;
         saveScoreInfo.savedActions = score_totalActions;
@@ -808,9 +808,9 @@ public class selectEnemy : MonoBehaviour
         }
         int Seconds = (int)(countTime % 60);
         int Minutes = (int)(countTime / 60);
-        ((Text) ((Text) GameTime.GetComponent(typeof(Text)))).text = RuntimeServices.op_Addition(RuntimeServices.op_Addition("<color=maroon>Time</color>  <color=green>", string.Format("{0:00}:{1:00}", Minutes, Seconds)), "</color>");
-        ((Text) ((Text) ActionsTaken.GetComponent(typeof(Text)))).text = RuntimeServices.op_Addition(RuntimeServices.op_Addition("<color=maroon>Actions</color> <color=green>", actionPoints), "</color>");
-        ((Text) ((Text) CurrentLevel.GetComponent(typeof(Text)))).text = RuntimeServices.op_Addition("Level  ", curLevel);
+        ((Text) GameTime.GetComponent(typeof(Text))).text = RuntimeServices.op_Addition(RuntimeServices.op_Addition("<color=maroon>Time</color>  <color=green>", string.Format("{0:00}:{1:00}", Minutes, Seconds)), "</color>");
+        ((Text) ActionsTaken.GetComponent(typeof(Text))).text = RuntimeServices.op_Addition(RuntimeServices.op_Addition("<color=maroon>Actions</color> <color=green>", actionPoints), "</color>");
+        ((Text) CurrentLevel.GetComponent(typeof(Text))).text = RuntimeServices.op_Addition("Level  ", curLevel);
     }
 
     public virtual void Update()
