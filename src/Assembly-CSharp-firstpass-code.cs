@@ -76,12 +76,10 @@ public class DestroyEnemy : MonoBehaviour
 			Vector3 vector = ((selectEnemy) UnityEngine.GameObject.Find("Enemies").GetComponent(typeof(selectEnemy))).player.transform.position;
 			// The player is snapped back to the position stored in selectEnemy, one axis at a
 			// time, keeping its current z.
-			float x = selectEnemy.playerOriginalPos.y;
-			vector.y = x;
+			vector.y = selectEnemy.playerOriginalPos.y;
 			((selectEnemy) UnityEngine.GameObject.Find("Enemies").GetComponent(typeof(selectEnemy))).player.transform.position = vector;
-			x = selectEnemy.playerOriginalPos.x;
 			Vector3 vector2 = ((selectEnemy) UnityEngine.GameObject.Find("Enemies").GetComponent(typeof(selectEnemy))).player.transform.position;
-			vector2.x = x;
+			vector2.x = selectEnemy.playerOriginalPos.x;
 			((selectEnemy) UnityEngine.GameObject.Find("Enemies").GetComponent(typeof(selectEnemy))).player.transform.position = vector2;
 			((selectEnemy) UnityEngine.GameObject.Find("Enemies").GetComponent(typeof(selectEnemy))).moveLineForward();
 		}
@@ -278,10 +276,9 @@ public class SaveManager : MonoBehaviour
 				using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(stream, settings);
 				// Always deserializes as SaveGameInfo regardless of what type SaveGame was given.
 				System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(SaveGameInfo));
-				SaveGameInfo result2 = serializer.Deserialize(reader) as SaveGameInfo;
+				result = serializer.Deserialize(reader) as SaveGameInfo;
 				reader.Close();
 				stream.Close();
-				result = result2;
 			}
 			catch (System.Exception exception)
 			{

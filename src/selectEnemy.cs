@@ -138,10 +138,9 @@ public class selectEnemy : MonoBehaviour
         animator = (Animator) player.GetComponent(typeof(Animator));
         int enemyCount = 0;
         int index = 0;
-        GameObject[] array = enemyElements;
         // setupEnemyStats runs as the loop increment, so each enemy gets its stats right after
         // being counted.
-        for (int al = array.Length; index < al; setupEnemyStats(array[index]), index++)
+        for (int count = enemyElements.Length; index < count; setupEnemyStats(enemyElements[index]), index++)
         {
             enemyCount++;
         }
@@ -149,11 +148,11 @@ public class selectEnemy : MonoBehaviour
         // SmoothDamp smoothing time; a larger value makes the exit walk slower.
         exitSpeed = moveSpeed * 7;
         ((Image) player.GetComponentInChildren(typeof(Image))).fillAmount = 0;
-        int am = 0;
-        Component[] an = player.GetComponentsInChildren(typeof(SpriteRenderer));
-        for (int ao = an.Length; am < ao; am++)
+        int i = 0;
+        Component[] renderers = player.GetComponentsInChildren(typeof(SpriteRenderer));
+        for (int count = renderers.Length; i < count; i++)
         {
-            SpriteRenderer renderer = (SpriteRenderer) an[am];
+            SpriteRenderer renderer = (SpriteRenderer) renderers[i];
             renderer.sortingLayerName = "Player Layer";
         }
         setCurrentDifficulty();
@@ -335,24 +334,20 @@ public class selectEnemy : MonoBehaviour
         {
             stillDying = true;
             canRotatePlayer = true;
-            int al = 0;
-            Component[] an = enemySelectedGameObject.GetComponentsInChildren(typeof(SpriteRenderer));
-            for (int ao = an.Length; al < ao; al++)
+            int i = 0;
+            Component[] renderers = enemySelectedGameObject.GetComponentsInChildren(typeof(SpriteRenderer));
+            for (int count = renderers.Length; i < count; i++)
             {
-                SpriteRenderer renderer = (SpriteRenderer) an[al];
+                SpriteRenderer renderer = (SpriteRenderer) renderers[i];
                 renderer.sortingLayerName = "Exit Scene";
             }
-            float enemy_X_Pos = enemySelectedGameObject.transform.position.x;
-            var positionX_3 = enemySelectedGameObject.transform.position;
-            Vector2 enemyPos = new Vector2(enemy_X_Pos, positionX_3.y);
+            Vector2 enemyPos = (Vector2) enemySelectedGameObject.transform.position;
             // This runs every frame while stillDying is set, and SmoothDamp moves the enemy a step
             // toward the scene exit each time. exitSpeed is seven times moveSpeed, and since it is
             // passed as SmoothDamp's smoothing time, the exit walk is slower.
             enemySelectedGameObject.transform.position = Vector2.SmoothDamp(enemyPos, (Vector2) sceneExit.transform.position, ref velocityEnemy, exitSpeed);
             ((AnimateEnemy) enemySelectedGameObject.GetComponent(typeof(AnimateEnemy))).animateEnemy(true);
-            float player_X_Pos = player.transform.position.x;
-            var positionX_4 = player.transform.position;
-            Vector2 playerPos = new Vector2(player_X_Pos, positionX_4.y);
+            Vector2 playerPos = (Vector2) player.transform.position;
             animator.SetBool("isWalking", true);
             player.transform.position = Vector2.SmoothDamp(playerPos, playerOriginalPos, ref velocityPlayer, moveSpeed);
             float distancePlayerMove = Vector2.Distance(playerPos, playerOriginalPos);
@@ -405,17 +400,13 @@ public class selectEnemy : MonoBehaviour
         float distance = 0f;
         if (canMovePlayer)
         {
-            float player_X_Pos = player.transform.position.x;
-            var positionX = player.transform.position;
-            Vector2 playerPos = new Vector2(player_X_Pos, positionX.y);
+            Vector2 playerPos = (Vector2) player.transform.position;
             player.transform.position = Vector2.SmoothDamp(playerPos, playerActionPosition, ref velocityPlayer, moveSpeed);
             animator.SetBool("isWalking", true);
         }
         if (canMoveEnemy)
         {
-            float enemy_X_Pos = elementSelected.position.x;
-            var positionX_2 = elementSelected.position;
-            Vector2 enemyPos = new Vector2(enemy_X_Pos, positionX_2.y);
+            Vector2 enemyPos = (Vector2) elementSelected.position;
             elementSelected.position = Vector2.SmoothDamp(enemyPos, enemyActionPosition, ref velocityEnemy, moveSpeed);
             ((AnimateEnemy) elementSelected.GetComponent(typeof(AnimateEnemy))).animateEnemy(true);
             if (canRotateEnemy)
@@ -480,12 +471,11 @@ public class selectEnemy : MonoBehaviour
     public virtual void enableEnemyColliders(object isEnabled)
     {
         int i = 0;
-        GameObject[] array = enemyElements;
-        for (int al = array.Length; i < al; i++)
+        for (int count = enemyElements.Length; i < count; i++)
         {
-            if (array[i] != null)
+            if (enemyElements[i] != null)
             {
-                array[i].collider2D.enabled = RuntimeServices.UnboxBoolean(isEnabled);
+                enemyElements[i].collider2D.enabled = RuntimeServices.UnboxBoolean(isEnabled);
             }
         }
     }
@@ -493,10 +483,9 @@ public class selectEnemy : MonoBehaviour
     public virtual void enableActionColliders(object isEnabled)
     {
         int i = 0;
-        GameObject[] array = actionButtons;
-        for (int al = array.Length; i < al; i++)
+        for (int count = actionButtons.Length; i < count; i++)
         {
-            array[i].collider2D.enabled = RuntimeServices.UnboxBoolean(isEnabled);
+            actionButtons[i].collider2D.enabled = RuntimeServices.UnboxBoolean(isEnabled);
         }
     }
 
@@ -508,8 +497,7 @@ public class selectEnemy : MonoBehaviour
         // The result is rolled before the animation plays, and the fail banner is shown on a 3
         // second delay to line up with the effects.
         bool currentActionResult = getActionResult();
-        int selectedAction = action;
-        if (selectedAction == 1)
+        if (action == 1)
         {
             Debug.Log("BURP!");
             actionPoints = actionPoints + 1;
@@ -521,7 +509,7 @@ public class selectEnemy : MonoBehaviour
             energySystemUpdate(action, currentActionResult);
             updateRageEnergy(false, currentActionResult);
         }
-        else if (selectedAction == 2)
+        else if (action == 2)
         {
             Debug.Log("FART!");
             actionPoints = actionPoints + 1;
@@ -535,7 +523,7 @@ public class selectEnemy : MonoBehaviour
             energySystemUpdate(action, currentActionResult);
             updateRageEnergy(false, currentActionResult);
         }
-        else if (selectedAction == 3)
+        else if (action == 3)
         {
             Debug.Log("BORE!");
             actionPoints = actionPoints + 1;
@@ -546,7 +534,7 @@ public class selectEnemy : MonoBehaviour
             energySystemUpdate(action, currentActionResult);
             updateRageEnergy(false, currentActionResult);
         }
-        else if (selectedAction == 4)
+        else if (action == 4)
         {
             Debug.Log("RAGE!");
             // When rage is not charged, the button only plays a rejected animation. No point is
@@ -579,9 +567,7 @@ public class selectEnemy : MonoBehaviour
         float enemyMoveDistance = 0f;
         if (canMovePlayerBack)
         {
-            float player_X_Pos = player.transform.position.x;
-            var positionX = player.transform.position;
-            Vector2 playerPos = new Vector2(player_X_Pos, positionX.y);
+            Vector2 playerPos = (Vector2) player.transform.position;
             player.transform.position = Vector2.SmoothDamp(playerPos, playerOriginalPos, ref velocityPlayer, moveSpeed);
             animator.SetBool("isWalking", true);
             if (canRotatePlayer)
@@ -596,9 +582,7 @@ public class selectEnemy : MonoBehaviour
         {
             if (!isDead)
             {
-                float enemy_X_Pos = enemySelectedGameObject.transform.position.x;
-                var positionX_2 = enemySelectedGameObject.transform.position;
-                Vector2 enemyPos = new Vector2(enemy_X_Pos, positionX_2.y);
+                Vector2 enemyPos = (Vector2) enemySelectedGameObject.transform.position;
                 enemySelectedGameObject.transform.position = Vector2.SmoothDamp(enemyPos, enemyOriginalPos, ref velocityEnemy, moveSpeed);
                 ((AnimateEnemy) enemySelectedGameObject.GetComponent(typeof(AnimateEnemy))).animateEnemy(true);
                 if (canRotateEnemy)
@@ -620,11 +604,11 @@ public class selectEnemy : MonoBehaviour
             {
                 canMovePlayerBack = false;
                 canMoveEnemyBack = false;
-                int al = 0;
-                Component[] an = enemySelectedGameObject.GetComponentsInChildren(typeof(SpriteRenderer));
-                for (int ao = an.Length; al < ao; al++)
+                int i = 0;
+                Component[] renderers = enemySelectedGameObject.GetComponentsInChildren(typeof(SpriteRenderer));
+                for (int count = renderers.Length; i < count; i++)
                 {
-                    SpriteRenderer renderer = (SpriteRenderer) an[al];
+                    SpriteRenderer renderer = (SpriteRenderer) renderers[i];
                     renderer.sortingLayerName = "Foreground 1";
                 }
                 animator.SetBool("isWalking", false);
@@ -637,22 +621,18 @@ public class selectEnemy : MonoBehaviour
                 // saved position.
                 if (!isDead)
                 {
-                    float player_Y_Pos = playerOriginalPos.y;
-                    var position = player.transform.position;
-                    position.y = player_Y_Pos;
-                    player.transform.position = position;
-                    float player_X_Pos = playerOriginalPos.x;
-                    var position_2 = player.transform.position;
-                    position_2.x = player_X_Pos;
-                    player.transform.position = position_2;
-                    float enemy_Y_Pos = enemyOriginalPos.y;
-                    var position_3 = enemySelectedGameObject.transform.position;
-                    position_3.y = enemy_Y_Pos;
-                    enemySelectedGameObject.transform.position = position_3;
-                    float enemy_X_Pos = enemyOriginalPos.x;
-                    var position_4 = enemySelectedGameObject.transform.position;
-                    position_4.x = enemy_X_Pos;
-                    enemySelectedGameObject.transform.position = position_4;
+                    Vector3 playerPosition = player.transform.position;
+                    playerPosition.y = playerOriginalPos.y;
+                    player.transform.position = playerPosition;
+                    playerPosition = player.transform.position;
+                    playerPosition.x = playerOriginalPos.x;
+                    player.transform.position = playerPosition;
+                    Vector3 enemyPosition = enemySelectedGameObject.transform.position;
+                    enemyPosition.y = enemyOriginalPos.y;
+                    enemySelectedGameObject.transform.position = enemyPosition;
+                    enemyPosition = enemySelectedGameObject.transform.position;
+                    enemyPosition.x = enemyOriginalPos.x;
+                    enemySelectedGameObject.transform.position = enemyPosition;
                     enemySelectedGameObject.transform.rotation = Quaternion.identity;
                 }
                 player.transform.rotation = Quaternion.identity;
@@ -686,11 +666,11 @@ public class selectEnemy : MonoBehaviour
             canMoveEnemyBack = true;
             canRotateEnemy = true;
             canRotatePlayer = true;
-            int am = 0;
-            Component[] an = elementSelected.gameObject.GetComponentsInChildren(typeof(SpriteRenderer));
-            for (int ao = an.Length; am < ao; am++)
+            int i = 0;
+            Component[] renderers = elementSelected.gameObject.GetComponentsInChildren(typeof(SpriteRenderer));
+            for (int count = renderers.Length; i < count; i++)
             {
-                SpriteRenderer renderer = (SpriteRenderer) an[am];
+                SpriteRenderer renderer = (SpriteRenderer) renderers[i];
                 renderer.sortingLayerName = "ActionLayer";
             }
             enemySelectedGameObject = elementSelected.gameObject;
@@ -736,8 +716,7 @@ public class selectEnemy : MonoBehaviour
 
     public virtual void showEndEffect()
     {
-        Transform waterFountainClone = null;
-        waterFountainClone = (Transform) UnityEngine.Object.Instantiate(waterFountain, waterPosition.position, waterFountain.rotation);
+        Transform waterFountainClone = (Transform) UnityEngine.Object.Instantiate(waterFountain, waterPosition.position, waterFountain.rotation);
         waterFountainClone.renderer.sortingLayerName = "Smoke";
     }
 
@@ -789,12 +768,9 @@ public class selectEnemy : MonoBehaviour
             showEndEffect();
             saveScoreInfo();
             endMenu.SetActive(true);
-            Transform player_3 = player.transform.Find("rageBar");
-            player_3.gameObject.SetActive(false);
-            Transform player_4 = player.transform.Find("rageBar_bg");
-            player_4.gameObject.SetActive(false);
-            Transform player_5 = player.transform.Find("selection");
-            player_5.gameObject.SetActive(false);
+            player.transform.Find("rageBar").gameObject.SetActive(false);
+            player.transform.Find("rageBar_bg").gameObject.SetActive(false);
+            player.transform.Find("selection").gameObject.SetActive(false);
             gameOver = true;
         }
     }
